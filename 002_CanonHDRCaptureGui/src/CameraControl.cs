@@ -210,7 +210,7 @@ namespace CanonHDRCaptureGui
             {
                 FireShutter();
             }
-            SetDataFormat(DataFormat.JPG);
+            SetDataFormat(DataFormat.Jpeg);
         }
 
         public bool SetDataFormat(DataFormat format)
@@ -272,14 +272,14 @@ namespace CanonHDRCaptureGui
             SetModeDial(camInterface.GetShootingMode());
             // The Tv list applies only in Tv, M and P. The Av list applies only in Av, M and P.
             if (!TvListReceived)
-                if (ModeDial == ShootingMode.Tv ||
-                    ModeDial == ShootingMode.M ||
-                    ModeDial == ShootingMode.P)
+                if (ModeDial == ShootingMode.TV ||
+                    ModeDial == ShootingMode.MANUAL ||
+                    ModeDial == ShootingMode.PROGRAM)
                     SetTvList(camInterface.GetPossibleTvValues());
             if (TvListReceived)
-                if (ModeDial != ShootingMode.Tv &&
-                    ModeDial != ShootingMode.M &&
-                    ModeDial != ShootingMode.P)
+                if (ModeDial != ShootingMode.TV &&
+                    ModeDial != ShootingMode.MANUAL &&
+                    ModeDial != ShootingMode.PROGRAM)
                 {
                     SetTvList(SettingValueList.EmptyList);
                     // This goes through the public setter, so the reset is sent to the camera and
@@ -287,14 +287,14 @@ namespace CanonHDRCaptureGui
                     CurrentTvSetting = SettingValue.Invalid;
                 }
             if (!AvListReceived)
-                if (ModeDial == ShootingMode.Av ||
-                    ModeDial == ShootingMode.M ||
-                    ModeDial == ShootingMode.P)
+                if (ModeDial == ShootingMode.AV ||
+                    ModeDial == ShootingMode.MANUAL ||
+                    ModeDial == ShootingMode.PROGRAM)
                     SetAvList(camInterface.GetPossibleAvValues());
             if (AvListReceived)
-                if (ModeDial != ShootingMode.Av &&
-                    ModeDial != ShootingMode.M &&
-                    ModeDial != ShootingMode.P)
+                if (ModeDial != ShootingMode.AV &&
+                    ModeDial != ShootingMode.MANUAL &&
+                    ModeDial != ShootingMode.PROGRAM)
                 {
                     SetAvList(SettingValueList.EmptyList);
                     CurrentAvSetting = SettingValue.Invalid;

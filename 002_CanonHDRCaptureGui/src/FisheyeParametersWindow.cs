@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using CanonHDRCaptureGui.Properties;
-using SharedStructs;
+using CanonHDRCaptureShared;
 
 namespace CanonHDRCaptureGui
 {

@@ -38,7 +38,7 @@ namespace CanonHDRCaptureGui
 			ImageData image = imgPipe.GetLastImage(true);
 
 			// we handle raw images only here
-			if (image.Info.Type == DataType.Image)
+			if (image.Info.Type == DataType.Picture)
 			{
 				// set the correct image name for saving..	
 				string suffix = "";
@@ -76,7 +76,7 @@ namespace CanonHDRCaptureGui
 					// handle the auto mode cases
 					switch (image.Exposure)
 					{
-						case ExposureInfo.UnderAndOverExposed:
+						case ExposureInfo.UnderAndOverexposed:
 
 							// cancel					
 							endHDRSequence();
@@ -85,7 +85,7 @@ namespace CanonHDRCaptureGui
 
 						// The first overexposed frame marks the turn point for naming and keeps
 						// going.
-						case ExposureInfo.OverExposed:
+						case ExposureInfo.Overexposed:
 
 							if (!lowerRangeFinished)
 							{
@@ -98,7 +98,7 @@ namespace CanonHDRCaptureGui
 
 						// An underexposed frame ends the series once the turn point has been
 						// passed. Before that, it continues.
-						case ExposureInfo.UnderExposed:		
+						case ExposureInfo.Underexposed:		
 							
 							if (lowerRangeFinished)
 							{
@@ -111,12 +111,12 @@ namespace CanonHDRCaptureGui
 								break;
 							}
 
-						case ExposureInfo.Correct:
+						case ExposureInfo.Ok:
 
 							initNextHDRImage();
 							break;
 					
-						case ExposureInfo.Unknown :
+						case ExposureInfo.Undefined :
 							
 							// execute next round
 							initNextHDRImage();
@@ -126,7 +126,7 @@ namespace CanonHDRCaptureGui
 			}
 				
 			// handle jpegs
-			else if (image.Info.Type == DataType.Jpeg)
+			else if (image.Info.Type == DataType.Plus_Jpeg)
 			{
 				String imageName = hdrSequenceName + hdrSequenceCount.ToString("D2");
 				

@@ -270,7 +270,7 @@ namespace CanonHDRCaptureGui
 			if(settings != null && hdrController != null)
 			{
 				// This assumes that the mode dial settings are 'tv' or 'manual'
-				if (control.ModeDial != ShootingMode.Tv && control.ModeDial != ShootingMode.Manual)
+				if (control.ModeDial != ShootingMode.TV && control.ModeDial != ShootingMode.MANUAL)
 				{
 					MessageBox.Show ("Camera is not in Manual mode.", "Error" ,MessageBoxButtons.OK);
 					return;

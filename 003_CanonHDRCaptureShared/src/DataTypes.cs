@@ -5,7 +5,7 @@ namespace CanonHDRCaptureShared
 	#region enums
 
 	public enum DataType:int {Thumbnail,Picture,Sound,Movie,Plus_Jpeg,Preview_Jpeg};
-	public enum DataFormat:int {Raw,Jpeg};
+	public enum DataFormat:int {Raw,Jpeg,None,DirectRGB};
 	
 	/// <summary>
 	/// Exposure rating of a captured image; Undefined is the default for new ImageData records.

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using CanonHDRCaptureShared;
+using static CDKCS.Module1;
 
 namespace CameraInterface
 {
@@ -107,48 +108,48 @@ namespace CameraInterface
 
         /// <summary>
         /// Maps a raw shooting-mode code to the enum. Codes not listed, including 0xFFFF, map to
-        /// eUnknown. The codes run 0-7 and then 101-127, with no values in between.
+        /// INVALID. The codes run 0-7 and then 101-127, with no values in between.
         /// </summary>
         public static CanonHDRCaptureShared.ShootingMode GetShootingModeEnum(ushort m)
         {
-            CanonHDRCaptureShared.ShootingMode modeResult = ShootingMode.eUnknown;
+            CanonHDRCaptureShared.ShootingMode modeResult = ShootingMode.INVALID;
             switch (m)
             {
-                case 0: modeResult = ShootingMode.eAuto; break;
-                case 1: modeResult = ShootingMode.eP; break;
-                case 2: modeResult = ShootingMode.eTv; break;
-                case 3: modeResult = ShootingMode.eAv; break;
-                case 4: modeResult = ShootingMode.eM; break;
-                case 5: modeResult = ShootingMode.eBulb; break;
-                case 6: modeResult = ShootingMode.eATTV; break;
-                case 7: modeResult = ShootingMode.eDEP; break;
-                case 101: modeResult = ShootingMode.eManual2; break;
-                case 102: modeResult = ShootingMode.eFarScene; break;
-                case 103: modeResult = ShootingMode.eFastShutter; break;
-                case 104: modeResult = ShootingMode.eSlowShutter; break;
-                case 105: modeResult = ShootingMode.eNightScene; break;
-                case 106: modeResult = ShootingMode.eGrayScale; break;
-                case 107: modeResult = ShootingMode.eSepia; break;
-                case 108: modeResult = ShootingMode.ePortrait; break;
-                case 109: modeResult = ShootingMode.eSpot; break;
-                case 110: modeResult = ShootingMode.eMacro; break;
-                case 111: modeResult = ShootingMode.eBW; break;
-                case 112: modeResult = ShootingMode.ePanFocus; break;
-                case 113: modeResult = ShootingMode.eVivid; break;
-                case 114: modeResult = ShootingMode.eNeutral; break;
-                case 115: modeResult = ShootingMode.eFlashOff; break;
-                case 116: modeResult = ShootingMode.eLongShutter; break;
-                case 117: modeResult = ShootingMode.eSuperMacro; break;
-                case 118: modeResult = ShootingMode.eFoliage; break;
-                case 119: modeResult = ShootingMode.eIndoor; break;
-                case 120: modeResult = ShootingMode.eFireworks; break;
-                case 121: modeResult = ShootingMode.eBeach; break;
-                case 122: modeResult = ShootingMode.eUnderwater; break;
-                case 123: modeResult = ShootingMode.eSnow; break;
-                case 124: modeResult = ShootingMode.eKidsAndPets; break;
-                case 125: modeResult = ShootingMode.eNightSnapshot; break;
-                case 126: modeResult = ShootingMode.eDigitalMacro; break;
-                case 127: modeResult = ShootingMode.eMyColors; break;
+                case 0: modeResult = ShootingMode.AUTO; break;
+                case 1: modeResult = ShootingMode.PROGRAM; break;
+                case 2: modeResult = ShootingMode.TV; break;
+                case 3: modeResult = ShootingMode.AV; break;
+                case 4: modeResult = ShootingMode.MANUAL; break;
+                case 5: modeResult = ShootingMode.BULB; break;
+                case 6: modeResult = ShootingMode.A_DEP; break;
+                case 7: modeResult = ShootingMode.M_DEP; break;
+                case 101: modeResult = ShootingMode.MANUAL_2; break;
+                case 102: modeResult = ShootingMode.FAR_SCENE; break;
+                case 103: modeResult = ShootingMode.FAST_SHUTTER; break;
+                case 104: modeResult = ShootingMode.SLOW_SHUTTER; break;
+                case 105: modeResult = ShootingMode.NIGHT_SCENE; break;
+                case 106: modeResult = ShootingMode.GRAY_SCALE; break;
+                case 107: modeResult = ShootingMode.SEPIA; break;
+                case 108: modeResult = ShootingMode.PORTRAIT; break;
+                case 109: modeResult = ShootingMode.SPOT; break;
+                case 110: modeResult = ShootingMode.MACRO; break;
+                case 111: modeResult = ShootingMode.BW; break;
+                case 112: modeResult = ShootingMode.PANFOCUS; break;
+                case 113: modeResult = ShootingMode.VIVID; break;
+                case 114: modeResult = ShootingMode.NEUTRAL; break;
+                case 115: modeResult = ShootingMode.FLASH_OFF; break;
+                case 116: modeResult = ShootingMode.LONG_SHUTTER; break;
+                case 117: modeResult = ShootingMode.SUPER_MACRO; break;
+                case 118: modeResult = ShootingMode.FOLIAGE; break;
+                case 119: modeResult = ShootingMode.INDOOR; break;
+                case 120: modeResult = ShootingMode.FIREWORKS; break;
+                case 121: modeResult = ShootingMode.BEACH; break;
+                case 122: modeResult = ShootingMode.UNDERWATER; break;
+                case 123: modeResult = ShootingMode.SNOW; break;
+                case 124: modeResult = ShootingMode.KIDS_AND_PETS; break;
+                case 125: modeResult = ShootingMode.NIGHT_SNAPSHOT; break;
+                case 126: modeResult = ShootingMode.DIGITAL_MACRO; break;
+                case 127: modeResult = ShootingMode.MYCOLORS; break;
                 default:
                     break;
             }
@@ -561,7 +562,7 @@ namespace CameraInterface
         {
             int toSet;
             // RAW sends code 3, and every other format sends code 4.
-            if (format == DataFormat.RAW)
+            if (format == DataFormat.Raw)
             {
                 toSet = 3;
             }
