@@ -339,7 +339,7 @@ namespace CDKCS
 		{
 			while (*(int*)dindex != 0)
 			{
-				dindex = (DCraw.decode*)*(int*)((IntPtr)dindex + (int)(zx(c, 1) * 4u));
+				dindex = (DCraw.decode*)*(int*)((IntPtr)dindex + (int)(GetBits(c, 1) * 4u));
 			}
 			int length = *(int*)((IntPtr)dindex + 8);
 			if (length == 16)
@@ -350,7 +350,7 @@ namespace CDKCS
 					return -32768;
 				}
 			}
-			int difference = (int)zx(c, length);
+			int difference = (int)GetBits(c, length);
 			if ((1 << length - 1 & difference) == 0)
 			{
 				difference = 1 - (1 << length) + difference;
@@ -503,7 +503,7 @@ namespace CDKCS
 
 		internal static unsafe bool CreateMemoryStream(cdStream* c, uint i)
 		{
-			CameraInterface.tagMemStreamData* ptr = (CameraInterface.tagMemStreamData*)@new(20u);
+			CameraInterface.tagMemStreamData* ptr = (CameraInterface.tagMemStreamData*)@new((uint)sizeof(CameraInterface.tagMemStreamData));
 			if (ptr == null)
 			{
 				Console.Write("ERROR: ");
@@ -513,7 +513,7 @@ namespace CDKCS
 			if (i != 0u)
 			{
 				void* buffer = @new(i);
-				*(int*)((IntPtr)ptr + 16) = (int)buffer;
+				*(IntPtr*)((IntPtr)ptr + 16) = (IntPtr)buffer;
 				if (buffer == null)
 				{
 					return false;
@@ -521,41 +521,41 @@ namespace CDKCS
 			}
 			else
 			{
-				*(int*)((IntPtr)ptr + 16) = 0;
+				*(IntPtr*)((IntPtr)ptr + 16) = IntPtr.Zero;
 			}
 			*(sbyte*)ptr = 0;
 			*(int*)((IntPtr)ptr + 4) = 0;
 			*(int*)((IntPtr)ptr + 8) = 0;
 			*(int*)((IntPtr)ptr + 12) = (int)i;
-			*(int*)c = (int)ptr;
-			*(int*)((IntPtr)c + 8) = xd;
-			*(int*)((IntPtr)c + 4) = xe;
-			*(int*)((IntPtr)c + 12) = xc;
-			*(int*)((IntPtr)c + 20) = xa;
-			*(int*)((IntPtr)c + 24) = wz;
-			*(int*)((IntPtr)c + 16) = xb;
+			*(IntPtr*)c = (IntPtr)ptr;
+			((IntPtr*)c)[2] = xd;
+			((IntPtr*)c)[1] = xe;
+			((IntPtr*)c)[3] = xc;
+			((IntPtr*)c)[5] = xa;
+			((IntPtr*)c)[6] = wz;
+			((IntPtr*)c)[4] = xb;
 			return true;
 		}
 
 		internal static unsafe void ReleaseMemoryStream(cdStream* c)
 		{
-			CameraInterface.tagMemStreamData* ptr = (CameraInterface.tagMemStreamData*)*(int*)c;
+			CameraInterface.tagMemStreamData* ptr = (CameraInterface.tagMemStreamData*)*(IntPtr*)c;
 			if (ptr != null)
 			{
-				if (*(int*)((IntPtr)ptr + 16) != 0)
+				if (*(IntPtr*)((IntPtr)ptr + 16) != IntPtr.Zero)
 				{
 					void* data = (void*)((IntPtr)ptr + 16);
-					*(int*)data = 0;
+					*(IntPtr*)data = IntPtr.Zero;
 				}
 				delete((void*)ptr);
-				*(int*)c = 0;
+				*(IntPtr*)c = IntPtr.Zero;
 			}
-			*(int*)((IntPtr)c + 8) = 0;
-			*(int*)((IntPtr)c + 4) = 0;
-			*(int*)((IntPtr)c + 12) = 0;
-			*(int*)((IntPtr)c + 20) = 0;
-			*(int*)((IntPtr)c + 24) = 0;
-			*(int*)((IntPtr)c + 16) = 0;
+			((IntPtr*)c)[2] = IntPtr.Zero;
+			((IntPtr*)c)[1] = IntPtr.Zero;
+			((IntPtr*)c)[3] = IntPtr.Zero;
+			((IntPtr*)c)[5] = IntPtr.Zero;
+			((IntPtr*)c)[6] = IntPtr.Zero;
+			((IntPtr*)c)[4] = IntPtr.Zero;
 		}
 	}
 }
