@@ -452,7 +452,7 @@ namespace CanonHDRCaptureGui
 
             if (data != null)
             {
-                if ((data.Info.Type == DataType.Jpeg) || (data.Info.Type == DataType.Display))
+                if ((data.Info.Type == DataType.Plus_Jpeg) || (data.Info.Type == DataType.Preview_Jpeg))
                 {
                     if (data.Info.Format != DataFormat.None)
                     {
@@ -713,7 +713,7 @@ namespace CanonHDRCaptureGui
         /// </summary>
         private void startButton_Click(object sender, EventArgs e)
         {
-            if ((camControl.ModeDial != ShootingMode.Manual) && (camControl.ModeDial != ShootingMode.B))
+            if ((camControl.ModeDial != ShootingMode.MANUAL) && (camControl.ModeDial != ShootingMode.BULB))
             {
                 MessageBox.Show("Camera is not in Manual mode.", "Error", MessageBoxButtons.OK);
                 return;
@@ -916,7 +916,8 @@ namespace CanonHDRCaptureGui
         private void buttonFisheyeParams_Click(object sender, EventArgs e)
         {
             FisheyeParametersWindow dlg = new FisheyeParametersWindow();
-            dlg.ShowDialog(this);
+            if (dlg.ShowDialog(this) == DialogResult.OK)
+                camControl.UpdateExposureCheckSettings();
         }
     }
 }
