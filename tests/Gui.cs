@@ -71,7 +71,9 @@ namespace CanonHDRCaptureTests
                     if (form.Modal && form.Visible)
                     {
                         timer.Stop();
-                        text = form.Text + "|" + string.Join("|", Texts(form));
+                        // A message box draws its text, which Mono keeps in msgbox_text.
+                        FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                        text = form.Text + "|" + (message != null ? message.GetValue(form) : "") + "|" + string.Join("|", Texts(form));
                         answer(form);
                         return;
                     }
