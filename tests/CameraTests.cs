@@ -99,7 +99,7 @@ namespace CanonHDRCaptureTests
                 program.Click(program.Main, "shutterButton");
                 Gui.Pump(() => window.Visible);
                 Assert.Equal(new Size(160, 100), window.Picture.Size);
-                Assert.Equal(0, Directory(program).Length);
+                Assert.Empty(Directory(program));
 
                 Gui.Call(window, "previewPictureBox_Click", window, System.EventArgs.Empty);
                 Assert.False(window.Visible);

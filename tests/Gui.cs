@@ -120,6 +120,8 @@ namespace CanonHDRCaptureTests
         public Program()
         {
             Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+            // Each run starts from the default settings, whatever an earlier run saved.
+            CanonHDRCaptureGui.Properties.Settings.Default.Reset();
             ImageFolder = Path.Combine(Path.GetTempPath(), "hdr-" + Guid.NewGuid().ToString("N"));
             Main = new MainForm();
             Main.Show();

@@ -45,7 +45,6 @@ namespace CanonHDRCaptureTests
                 Assert.Equal(3680, Settings.Default.MaxLuminance);
                 max.Text = "3680";
                 Assert.Equal((ushort)200, Gui.Field(CamInterface.GetInstance(), "minLuminance"));
-                Settings.Default.MinLuminance = 127;
             }
         }
 
@@ -75,9 +74,6 @@ namespace CanonHDRCaptureTests
                 Assert.Equal(50, Gui.Field(CamInterface.GetInstance(), "fisheyeRadius"));
                 Assert.Equal(7, Gui.Field(CamInterface.GetInstance(), "fisheyeCenterOffX"));
 
-                Gui.Find<CheckBox>(program.Main, "fisheyeCheckBox").Checked = false;
-                Settings.Default.FisheyeRadius = 1346;
-                Settings.Default.FisheyeOffsetX = 20;
             }
         }
     }
