@@ -153,6 +153,9 @@ namespace CanonHDRCaptureTests
 
         public void Dispose()
         {
+            // A sequence that an interval started may still run; the program closes after it.
+            HDRSequenceController sequences = (HDRSequenceController)Gui.Field(Main, "sequenceController");
+            Gui.Pump(() => !sequences.SequenceRunning);
             Gui.CloseAll();
         }
     }
