@@ -29,7 +29,11 @@ namespace CanonHDRCaptureShared
 		
 		public void AddImage(ImageData dat)
 		{
-			imageList.Add(dat);
+			// Under the same lock as GetLastImage, which removes from another thread.
+			lock (this)
+			{
+				imageList.Add(dat);
+			}
 			OnImageAdded(new EventArgs());
 		}
 		/// <summary>
