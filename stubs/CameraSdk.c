@@ -436,8 +436,9 @@ uint32_t RCCapture(uint32_t source)
     if (quality == QUALITY_RAW) {
         release(writeTiff(pixels, &size), size, TYPE_PICTURE, FORMAT_RAW);
     } else {
-        release(writeJpeg(pixels, &size), size, TYPE_PICTURE, FORMAT_JPEG);
+        /* The preview comes first, so that the picture is the last image of a shot. */
         release(writeJpeg(pixels, &size), size, TYPE_PREVIEW_JPEG, FORMAT_JPEG);
+        release(writeJpeg(pixels, &size), size, TYPE_PICTURE, FORMAT_JPEG);
     }
     free(pixels);
     return leave(OK);
