@@ -77,8 +77,10 @@ namespace CanonHDRCaptureGui
             if (intervalController != null)
                 intervalController.Stop();
             IntervalController = null;
+            // Aborting ends the sequence under its lock and waits for this UI thread there, as a
+            // sequence thread ending it may be doing already; so it runs off the UI thread.
             if (sequenceController != null && sequenceController.SequenceRunning)
-                sequenceController.Abort();
+                new SimpleDelegate(sequenceController.Abort).BeginInvoke(null, null);
             DialogResult = DialogResult.Cancel;
         }
 
