@@ -118,7 +118,7 @@ namespace CDKCS
 			{
 				return 1u;
 			}
-			int count = Math.Min((int)*size, data->Size - data->Position);
+			int count = Math.Max(0, Math.Min((int)*size, data->Size - data->Position));
 			Buffer.MemoryCopy(data->Data + data->Position, buffer, count, count);
 			data->Position += count;
 			*size = (uint)count;

@@ -214,7 +214,7 @@ namespace CameraInterface
         {
             using (Tiff tiff = Tiff.ClientOpen("raw", "r", new MemoryStream(raw), new TiffStream()))
             {
-                if (tiff == null || tiff.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt() != 16)
+                if (tiff == null || tiff.GetFieldDefaulted(TiffTag.BITSPERSAMPLE)[0].ToInt() != 16)
                 {
                     return ExposureInfo.Undefined;
                 }
