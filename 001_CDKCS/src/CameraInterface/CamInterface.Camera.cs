@@ -223,17 +223,18 @@ namespace CameraInterface
                 int samples = tiff.GetFieldDefaulted(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
                 double centerX = width / 2.0 + fisheyeCenterOffX;
                 double centerY = height / 2.0 + fisheyeCenterOffY;
+                double radiusSquared = (double)fisheyeRadius * fisheyeRadius;
                 byte[] line = new byte[tiff.ScanlineSize()];
                 bool belowMin = false;
                 bool aboveMax = false;
                 for (int y = 0; y < height; y++)
                 {
                     tiff.ReadScanline(line, y);
+                    double dy = y - centerY;
                     for (int i = 0; i < width * samples; i++)
                     {
                         double dx = i / samples - centerX;
-                        double dy = y - centerY;
-                        if (fishEye && dx * dx + dy * dy > (double)fisheyeRadius * fisheyeRadius)
+                        if (fishEye && dx * dx + dy * dy > radiusSquared)
                         {
                             continue;
                         }
