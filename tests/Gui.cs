@@ -134,6 +134,11 @@ namespace CanonHDRCaptureTests
             get { return (HDRSequenceForm)Gui.Field(Main, "sequenceWindow"); }
         }
 
+        public HDRSequenceController SequenceController
+        {
+            get { return (HDRSequenceController)Gui.Field(Main, "sequenceController"); }
+        }
+
         public string Status
         {
             get { return Gui.Find<Label>(Main, "statusBar").Text; }
@@ -151,10 +156,21 @@ namespace CanonHDRCaptureTests
             Gui.Pump(() => Status == "camera connected");
         }
 
+        /// <summary>
+        /// Connects, adds a timer entry and selects it, so the HDRSequence window edits it.
+        /// </summary>
+        public HDRIntervalSettings AddAndSelect()
+        {
+            Connect();
+            Click(Main, "addButton");
+            Gui.Find<ListBox>(Main, "timerListBox").SelectedIndex = 0;
+            return SequenceWindow.Settings;
+        }
+
         public void Dispose()
         {
             // A sequence that an interval started may still run; the program closes after it.
-            HDRSequenceController sequences = (HDRSequenceController)Gui.Field(Main, "sequenceController");
+            HDRSequenceController sequences = SequenceController;
             Gui.Pump(() => !sequences.SequenceRunning);
             Gui.CloseAll();
         }

@@ -21,12 +21,10 @@ namespace CanonHDRCaptureTests
         /// </summary>
         static System.Collections.Generic.Dictionary<string, string> Fire(Program program, string modeButton, Action<HDRSequenceSetting> adjust)
         {
-            program.Connect();
-            program.Click(program.Main, "addButton");
-            Gui.Find<ListBox>(program.Main, "timerListBox").SelectedIndex = 0;
+            program.AddAndSelect();
             Gui.Find<RadioButton>(program.SequenceWindow, modeButton).Checked = true;
             adjust(program.SequenceWindow.Settings.SequenceSetting);
-            HDRSequenceController controller = (HDRSequenceController)Gui.Field(program.Main, "sequenceController");
+            HDRSequenceController controller = program.SequenceController;
             program.Click(program.SequenceWindow, "fireButton");
             Gui.Pump(() => !controller.SequenceRunning);
             return Directory.GetFiles(program.ImageFolder).ToDictionary(

@@ -11,20 +11,12 @@ namespace CanonHDRCaptureTests
     /// </summary>
     public class SequenceWindowTests
     {
-        static HDRIntervalSettings AddAndSelect(Program program)
-        {
-            program.Connect();
-            program.Click(program.Main, "addButton");
-            Gui.Find<ListBox>(program.Main, "timerListBox").SelectedIndex = 0;
-            return program.SequenceWindow.Settings;
-        }
-
         [Fact]
         public void TheWindowEditsTheSelectedEntryAndResetsIt()
         {
             using (Program program = new Program())
             {
-                HDRIntervalSettings entry = AddAndSelect(program);
+                HDRIntervalSettings entry = program.AddAndSelect();
                 HDRSequenceForm window = program.SequenceWindow;
                 CameraControl control = (CameraControl)Gui.Field(program.Main, "camControl");
                 Assert.Equal(control.CurrentTvSetting, entry.SequenceSetting.StartSetting.TvSetting);
@@ -68,7 +60,7 @@ namespace CanonHDRCaptureTests
         {
             using (Program program = new Program())
             {
-                HDRIntervalSettings entry = AddAndSelect(program);
+                HDRIntervalSettings entry = program.AddAndSelect();
                 SettingValue maxTv = entry.SequenceSetting.MaxTvSetting;
                 ComboBox box = Gui.Find<ComboBox>(program.SequenceWindow, "maxTvComboBox");
                 string message = Gui.AnswerDialog(() => box.SelectedIndex = 0, dialog => dialog.Close());

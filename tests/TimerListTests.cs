@@ -98,7 +98,7 @@ namespace CanonHDRCaptureTests
         {
             Dictionary<string, int> counts = new Dictionary<string, int>();
             HDRIntervalController intervals = (HDRIntervalController)Gui.Field(program.Main, "intervalController");
-            ((HDRSequenceController)Gui.Field(program.Main, "sequenceController")).HDRSequenceStarted += delegate
+            program.SequenceController.HDRSequenceStarted += delegate
             {
                 lock (counts)
                 {
