@@ -545,6 +545,7 @@ namespace CDKCS
 				if (*(IntPtr*)((IntPtr)ptr + 16) != IntPtr.Zero)
 				{
 					void* data = (void*)((IntPtr)ptr + 16);
+					delete((void*)*(IntPtr*)data);
 					*(IntPtr*)data = IntPtr.Zero;
 				}
 				delete((void*)ptr);
