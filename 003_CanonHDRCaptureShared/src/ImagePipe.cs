@@ -65,7 +65,10 @@ namespace CanonHDRCaptureShared
 		/// </summary>
 		public void ClearImages()
 		{
-			imageList.Clear();
+			lock (this)
+			{
+				imageList.Clear();
+			}
 		}
 
 		public static string DefaultSavePath
