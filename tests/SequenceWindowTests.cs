@@ -22,8 +22,14 @@ namespace CanonHDRCaptureTests
                 Assert.Equal(control.CurrentTvSetting, entry.SequenceSetting.StartSetting.TvSetting);
                 Assert.Equal(control.TvList.Values[0], entry.SequenceSetting.MinTvSetting);
 
-                Gui.Find<CheckBox>(window, "continuousCheckBox").Checked = true;
+                // DataChanged's handlers see the other flag already cleared.
+                string flags = null;
+                entry.DataChanged += delegate { flags = entry.Single + " " + entry.Continuous; };
                 Gui.Find<CheckBox>(window, "singleCheckBox").Checked = true;
+                Gui.Find<CheckBox>(window, "continuousCheckBox").Checked = true;
+                Assert.Equal("False True", flags);
+                Gui.Find<CheckBox>(window, "singleCheckBox").Checked = true;
+                Assert.Equal("True False", flags);
                 Assert.True(entry.Single && !entry.Continuous);
                 Assert.False(Gui.Find<CheckBox>(window, "continuousCheckBox").Checked);
                 Assert.EndsWith("single", Gui.Find<ListBox>(program.Main, "timerListBox").Items[0].ToString());
@@ -52,6 +58,22 @@ namespace CanonHDRCaptureTests
                 Assert.False(entry.Single);
                 Assert.True(entry.EndTime < end);
                 Assert.Equal(TimeSpan.FromMinutes(5), entry.Interval);
+            }
+        }
+
+        [Fact]
+        public void AnEntrySelectedBeforeConnectingGetsTheCameraValuesOnConnect()
+        {
+            using (Program program = new Program())
+            {
+                program.Click(program.Main, "addButton");
+                Gui.Find<ListBox>(program.Main, "timerListBox").SelectedIndex = 0;
+                program.Connect();
+                CameraControl control = (CameraControl)Gui.Field(program.Main, "camControl");
+                HDRSequenceSetting sequence = program.SequenceWindow.Settings.SequenceSetting;
+                Assert.Equal(control.CurrentAvSetting, sequence.StartSetting.AvSetting);
+                Assert.Equal(control.CurrentTvSetting, sequence.StartSetting.TvSetting);
+                Assert.Equal(control.CurrentIsoSetting, sequence.StartSetting.IsoSetting);
             }
         }
 

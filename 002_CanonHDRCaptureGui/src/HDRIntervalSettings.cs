@@ -74,13 +74,13 @@ namespace CanonHDRCaptureGui {
             get { return single; }
             set {
                 // Single and Continuous are mutually exclusive. The other flag is cleared through
-                // its field, so only one DataChanged is raised, and handlers still see both flags
-                // true while it runs.
+                // its field before the one DataChanged is raised, so handlers see both flags as
+                // they end up.
                 if (single != value) {
                     single = value;
-                    OnDataChanged(new EventArgs());
                     if (single)
                         continuous = false;
+                    OnDataChanged(new EventArgs());
                 }
             }
         }
@@ -89,9 +89,9 @@ namespace CanonHDRCaptureGui {
             set {
                 if (continuous != value) {
                     continuous = value;
-                    OnDataChanged(new EventArgs());
                     if (continuous)
                         single = false;
+                    OnDataChanged(new EventArgs());
                 }
             }
         }

@@ -59,11 +59,11 @@ namespace CanonHDRCaptureGui
 					// the combo boxes can show the stored values.
 					hdrSettingsAdjuster.InitLists (control.AvList, control.TvList, control.IsoList);
 
-					// Update form, if we had settings before cam control was set
+					// Update form, if we had settings before cam control was set. The Settings
+					// setter also resets start values that were invalid while there was no control.
 					if(settings != null)
 					{
-						hdrSettingsAdjuster.Settings = Settings.SequenceSetting;
-						intervalSettingsAdjuster.Settings = Settings;
+						Settings = settings;
 					}
 				}
 			}
