@@ -56,6 +56,9 @@ namespace CanonHDRCaptureTests
                 for (int i = 1; i < brightness.Length; i++)
                     Assert.True(brightness[i] < brightness[i - 1], "each step darker than the one before");
                 Assert.Equal(startTv, CamInterface.GetInstance().GetTvValue());
+                // An Abort that comes after the sequence has ended changes nothing.
+                program.SequenceController.Abort();
+                Assert.False(program.SequenceController.SequenceRunning);
             }
         }
 
@@ -104,6 +107,18 @@ namespace CanonHDRCaptureTests
                 Assert.True(Pixels(files["00"]).Max() > 3680);
                 Assert.Equal(used.StartSetting.TvSetting, CamInterface.GetInstance().GetTvValue());
                 Assert.Equal(used.StartSetting.AvSetting, CamInterface.GetInstance().GetAvValue());
+
+                // A run that starts at its minimum turns at its first shot, whatever turn the run
+                // before it recorded.
+                foreach (string file in files.Values)
+                    File.Delete(file);
+                used.MinTvSetting = used.StartSetting.TvSetting;
+                program.Click(program.SequenceWindow, "fireButton");
+                Gui.Pump(() => !program.SequenceController.SequenceRunning);
+                string[] second = Directory.GetFiles(program.ImageFolder).Select(file => Path.GetFileNameWithoutExtension(file).Split('_').Last()).ToArray();
+                Assert.Contains("00", second);
+                Assert.Contains("-01", second);
+                Assert.All(second, suffix => Assert.Matches(@"^(00|-\d\d)$", suffix));
             }
         }
     }

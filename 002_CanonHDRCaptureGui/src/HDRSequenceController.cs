@@ -61,66 +61,71 @@ namespace CanonHDRCaptureGui
 				// save image also in a profile format
 				ImagePipe.SaveImage(image, imageName); 
 
-				// Once the sequence has ended, the last image is still saved, but no further shot
-				// is set up.
-				if (!hdrSequenceRunning)
-					return;
+				// The next step runs under the controller's lock, so an Abort from another thread
+				// cannot clear the sequence state halfway through it.
+				lock (this)
+				{
+					// Once the sequence has ended, the last image is still saved, but no further shot
+					// is set up.
+					if (!hdrSequenceRunning)
+						return;
 
-				// Initiate next round
-				if (currentHdrSequence.Mode == HDRType.Manual)
-				{
-					initNextHDRImage(); 
-				}
-				else
-				{
-					// handle the auto mode cases
-					switch (image.Exposure)
+					// Initiate next round
+					if (currentHdrSequence.Mode == HDRType.Manual)
 					{
-						case ExposureInfo.UnderAndOverexposed:
+						initNextHDRImage(); 
+					}
+					else
+					{
+						// handle the auto mode cases
+						switch (image.Exposure)
+						{
+							case ExposureInfo.UnderAndOverexposed:
 
-							// cancel					
-							endHDRSequence();
-							break;	
-
-
-						// The first overexposed frame marks the turn point for naming and keeps
-						// going.
-						case ExposureInfo.Overexposed:
-
-							if (!lowerRangeFinished)
-							{
-								lowerRangeFinished = true;
-								lowerRangeFinishedIndex = hdrSequenceCount;
-							}
-
-							initNextHDRImage();
-							break;
-
-						// An underexposed frame ends the series once the turn point has been
-						// passed. Before that, it continues.
-						case ExposureInfo.Underexposed:		
-							
-							if (lowerRangeFinished)
-							{
+								// cancel					
 								endHDRSequence();
-								break;
-							}
-							else
-							{
+								break;	
+
+
+							// The first overexposed frame marks the turn point for naming and keeps
+							// going.
+							case ExposureInfo.Overexposed:
+
+								if (!lowerRangeFinished)
+								{
+									lowerRangeFinished = true;
+									lowerRangeFinishedIndex = hdrSequenceCount;
+								}
+
 								initNextHDRImage();
 								break;
-							}
 
-						case ExposureInfo.Ok:
-
-							initNextHDRImage();
-							break;
-					
-						case ExposureInfo.Undefined :
+							// An underexposed frame ends the series once the turn point has been
+							// passed. Before that, it continues.
+							case ExposureInfo.Underexposed:		
 							
-							// execute next round
-							initNextHDRImage();
-							break;
+								if (lowerRangeFinished)
+								{
+									endHDRSequence();
+									break;
+								}
+								else
+								{
+									initNextHDRImage();
+									break;
+								}
+
+							case ExposureInfo.Ok:
+
+								initNextHDRImage();
+								break;
+					
+							case ExposureInfo.Undefined :
+							
+								// execute next round
+								initNextHDRImage();
+								break;
+						}
 					}
 				}
 			}
@@ -220,9 +225,11 @@ namespace CanonHDRCaptureGui
 		{
 			// Restores the start Tv and Av and clears all state. ISO is not restored. The
 			// ImageAdded handler is removed inside the lock, and the finished event is raised
-			// after the lock is released.
+			// after this lock block. With no sequence left to end, nothing happens.
 			lock (this)
 			{
+				if (currentHdrSequence == null)
+					return;
 
 				// return to last tv/av state before the HDR sequence started
 				camControl.CurrentTvSetting = currentHdrSequence.StartSetting.TvSetting;
@@ -244,6 +251,7 @@ namespace CanonHDRCaptureGui
 				tvMinIndex = 0;
 				tvCurrentIndex = 0;
 				lowerRangeFinished = false;
+				lowerRangeFinishedIndex = 0;
 				imgPipe.ImageAdded -= new System.EventHandler(pipe_ImageAdded);
 			}
 		
