@@ -60,13 +60,15 @@ namespace CanonHDRCaptureTests
             using (Program program = new Program())
             {
                 program.Connect();
+                Add(program, "DAY");
                 HDRIntervalSettings saved = Add(program, "NIGHT");
-                List(program).SelectedIndex = 0;
+                List(program).SelectedIndex = 1;
                 saved.Continuous = true;
                 saved.IntervalTicks = TimeSpan.FromSeconds(90).Ticks;
                 saved.SequenceSetting.Mode = HDRType.Auto;
                 saved.SequenceSetting.ShotCount = 7;
-                Add(program, "DAY");
+                // The file keeps the order shown, NIGHT moved up before DAY.
+                program.Click(program.Main, "upButton");
                 Gui.Call(program.Main, "SerializeEntries", file);
                 program.Click(program.Main, "removeButton");
 

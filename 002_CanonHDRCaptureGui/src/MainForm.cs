@@ -456,15 +456,12 @@ namespace CanonHDRCaptureGui
                 {
                     if (data.Info.Format != DataFormat.None)
                     {
-                        // The bitmap is built from a MemoryStream that is disposed right after.
                         // GDI+ needs the source stream to stay open for the bitmap's lifetime, so
-                        // this leaves the shown picture tied to a closed stream.
-                        using (MemoryStream ms = new MemoryStream(data.Data))
-                        {
-                            Bitmap bmap = new Bitmap(ms);
-                            previewWindow.Picture = bmap;
-                            previewWindow.Show();
-                        }
+                        // the MemoryStream is not disposed here.
+                        MemoryStream ms = new MemoryStream(data.Data);
+                        Bitmap bmap = new Bitmap(ms);
+                        previewWindow.Picture = bmap;
+                        previewWindow.Show();
                     }
                 }
             }
@@ -495,7 +492,7 @@ namespace CanonHDRCaptureGui
 
                     // Order comes from timerListBox.Items, not timerList, so the Up and Down moves
                     // decide the run order. timerList keeps insertion order and is used only for
-                    // saving and membership checks.
+                    // membership checks.
                     intervalController.Setting = (HDRIntervalSettings)timerListBox.Items[currentIndex];
 
                     // currentIndex advances even when Start returns false or the controller is not
@@ -583,12 +580,12 @@ namespace CanonHDRCaptureGui
         }
 
         /// <summary>
-        /// Saves timerList, which is insertion order, not the reordered list-box order. So a saved
-        /// file can load back in a different order from what was shown.
+        /// Saves the entries in list-box order, so Up and Down moves are kept in the file.
         /// </summary>
         void SerializeEntries(string filename)
         {
-            HDRIntervalSettings[] entries = timerList.ToArray();;
+            HDRIntervalSettings[] entries = new HDRIntervalSettings[timerListBox.Items.Count];
+            timerListBox.Items.CopyTo(entries, 0);
 
             XmlSerializer serializer = new XmlSerializer(typeof(HDRIntervalSettings[]));
             try
@@ -614,15 +611,15 @@ namespace CanonHDRCaptureGui
             XmlSerializer deserializer = new XmlSerializer(typeof(HDRIntervalSettings[]));
             try
             {
-                FileStream fileStream = new FileStream(filename, FileMode.Open);
-                XmlReaderSettings readerSettings = new XmlReaderSettings();
-                readerSettings.DtdProcessing = DtdProcessing.Prohibit;
-                readerSettings.XmlResolver = null;
-                XmlReader reader = XmlReader.Create(fileStream, readerSettings);
-                entries = (HDRIntervalSettings[])deserializer.Deserialize(reader);
-                // The stream is closed only on success. On an exception the FileStream is left for
-                // finalization.
-                fileStream.Close();
+                // The stream is closed on success and on an exception alike.
+                using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+                {
+                    XmlReaderSettings readerSettings = new XmlReaderSettings();
+                    readerSettings.DtdProcessing = DtdProcessing.Prohibit;
+                    readerSettings.XmlResolver = null;
+                    XmlReader reader = XmlReader.Create(fileStream, readerSettings);
+                    entries = (HDRIntervalSettings[])deserializer.Deserialize(reader);
+                }
             }
             catch (FileNotFoundException)
             {
