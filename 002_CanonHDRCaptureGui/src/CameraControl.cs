@@ -282,9 +282,8 @@ namespace CanonHDRCaptureGui
                     ModeDial != ShootingMode.PROGRAM)
                 {
                     SetTvList(SettingValueList.EmptyList);
-                    // This goes through the public setter, so the reset is sent to the camera and
-                    // only takes effect locally if the camera accepts it.
-                    CurrentTvSetting = SettingValue.Invalid;
+                    // Only the local value is reset; the camera is not written to.
+                    UpdateTvSetting(SettingValue.Invalid);
                 }
             if (!AvListReceived)
                 if (ModeDial == ShootingMode.AV ||
@@ -297,7 +296,7 @@ namespace CanonHDRCaptureGui
                     ModeDial != ShootingMode.PROGRAM)
                 {
                     SetAvList(SettingValueList.EmptyList);
-                    CurrentAvSetting = SettingValue.Invalid;
+                    UpdateAvSetting(SettingValue.Invalid);
                 }
 
             // Current values are read only for lists that are present. The ISO list is not touched
@@ -357,14 +356,14 @@ namespace CanonHDRCaptureGui
 
         private void DisconnectActions()
         {
-            // The lists are cleared first. The values are then reset through the public setters,
-            // each of which is sent to the camera.
+            // The lists are cleared first. The values are then reset locally, since the closed
+            // camera takes no settings.
             SetTvList(SettingValueList.EmptyList);
             SetAvList(SettingValueList.EmptyList);
             SetIsoList(SettingValueList.EmptyList);
-            CurrentAvSetting = SettingValue.Invalid;
-            CurrentTvSetting = SettingValue.Invalid;
-            CurrentIsoSetting = SettingValue.Invalid;
+            UpdateAvSetting(SettingValue.Invalid);
+            UpdateTvSetting(SettingValue.Invalid);
+            UpdateIsoSetting(SettingValue.Invalid);
         }
 
         /// <summary>
