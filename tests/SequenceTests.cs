@@ -27,6 +27,14 @@ namespace CanonHDRCaptureTests
             HDRSequenceController controller = program.SequenceController;
             program.Click(program.SequenceWindow, "fireButton");
             Gui.Pump(() => !controller.SequenceRunning);
+            return Saved(program);
+        }
+
+        /// <summary>
+        /// The files saved so far, by their suffix.
+        /// </summary>
+        static System.Collections.Generic.Dictionary<string, string> Saved(Program program)
+        {
             return Directory.GetFiles(program.ImageFolder).ToDictionary(
                 file => Path.GetFileNameWithoutExtension(file).Split('_').Last(), file => file);
         }
@@ -115,10 +123,10 @@ namespace CanonHDRCaptureTests
                 used.MinTvSetting = used.StartSetting.TvSetting;
                 program.Click(program.SequenceWindow, "fireButton");
                 Gui.Pump(() => !program.SequenceController.SequenceRunning);
-                string[] second = Directory.GetFiles(program.ImageFolder).Select(file => Path.GetFileNameWithoutExtension(file).Split('_').Last()).ToArray();
-                Assert.Contains("00", second);
-                Assert.Contains("-01", second);
-                Assert.All(second, suffix => Assert.Matches(@"^(00|-\d\d)$", suffix));
+                var second = Saved(program);
+                Assert.Contains("00", second.Keys);
+                Assert.Contains("-01", second.Keys);
+                Assert.All(second.Keys, suffix => Assert.Matches(@"^(00|-\d\d)$", suffix));
             }
         }
     }
