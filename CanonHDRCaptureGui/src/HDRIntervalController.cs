@@ -66,8 +66,8 @@ namespace CanonHDRCaptureGui {
 
         public void Stop() {
             lock (this) {
-                timer.Change(-1, -1);
-                endTimer.Change(-1, -1);
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
+                endTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 running = false;
             }
         }
@@ -89,8 +89,8 @@ namespace CanonHDRCaptureGui {
                     SequenceController.startHDRSequence(Setting.SequenceSetting);
                 }
             } else { // if interval's end elapsed -- stop
-                timer.Change(-1, -1);
-                endTimer.Change(-1, -1);
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
+                endTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 running = false;
                 OnFinished(new EventArgs());
             }
@@ -116,14 +116,14 @@ namespace CanonHDRCaptureGui {
                     startNext = false;
                     SequenceController.startHDRSequence(Setting.SequenceSetting);
                 } else if (Setting.Single) { // if the interval is single, break out of the timer and stop
-                    timer.Change(-1, -1);
-                    endTimer.Change(-1, -1);
+                    timer.Change(Timeout.Infinite, Timeout.Infinite);
+                    endTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     running = false;
                     OnFinished(new EventArgs());
                 } // else if the flag is not set, the next sequence will be started by the timer at the interval start
             } else { // if interval's end elapsed -- stop
-                timer.Change(-1, -1);
-                endTimer.Change(-1, -1);
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
+                endTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 running = false;
                 OnFinished(new EventArgs());
             }
