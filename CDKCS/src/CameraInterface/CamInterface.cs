@@ -384,7 +384,7 @@ namespace CameraInterface
         {
             if (instance != null)
             {
-                ((IDisposable)instance).Dispose();
+                instance.Dispose();
                 instance = null;
             }
         }
@@ -597,7 +597,7 @@ namespace CameraInterface
 
 
         /// <summary>
-        /// Unmanaged cleanup runs only when disposing is true. No finalizer is shown, so an
+        /// Unmanaged cleanup runs only when disposing is true. There is no finalizer, so an
         /// instance that is never disposed does not finish the SDK.
         /// </summary>
         protected virtual void Dispose(bool disposing)
