@@ -191,33 +191,31 @@ namespace CDKCS
 		internal static unsafe uint OnCameraEvent(uint EventID, void* pData, uint DataSize, uint Context)
 		{
 			CameraInterface.CamInterface instance = CameraInterface.CamInterface.GetInstance();
-			uint result;
 			if ((EventID & 134217728u) != 0u)
 			{
-				result = 0u;
+				return 0u;
 			}
 			else
 			{
 				uint category = EventID & 983040u;
 				if (category == 0u)
 				{
-					result = 0u;
+					return 0u;
 				}
 				else if (category == 131072u)
 				{
-					result = (((EventID & 65535u) == 5u) ? 140u : 0u);
+					return ((EventID & 65535u) == 5u) ? 140u : 0u;
 				}
 				else if (category == 262144u)
 				{
 					instance.OnCameraShutDown();
-					result = 0u;
+					return 0u;
 				}
 				else
 				{
-					result = 0u;
+					return 0u;
 				}
 			}
-			return result;
 		}
 
 		internal static uint OnProgress(uint Progress, uint Status, uint Context)
@@ -245,18 +243,18 @@ namespace CDKCS
 		{
 			if (*(short*)((IntPtr)c + 8) == 18761)
 			{
-				return (ushort)(*(byte*)((IntPtr)s + 1) << 8 | *s);
+				return (ushort)(s[1] << 8 | *s);
 			}
-			return (ushort)(*s << 8 | *(byte*)((IntPtr)s + 1));
+			return (ushort)(*s << 8 | s[1]);
 		}
 
 		internal static unsafe int ReadInt32(DCraw* c, byte* s)
 		{
 			if (*(short*)((IntPtr)c + 8) == 18761)
 			{
-				return ((*(byte*)((IntPtr)s + 3) << 8 | *(byte*)((IntPtr)s + 2)) << 8 | *(byte*)((IntPtr)s + 1)) << 8 | *s;
+				return ((s[3] << 8 | s[2]) << 8 | s[1]) << 8 | *s;
 			}
-			return ((*s << 8 | *(byte*)((IntPtr)s + 1)) << 8 | *(byte*)((IntPtr)s + 2)) << 8 | *(byte*)((IntPtr)s + 3);
+			return ((*s << 8 | s[1]) << 8 | s[2]) << 8 | s[3];
 		}
 
 		internal static unsafe int ReadValueOfType(DCraw* c, int type)
@@ -270,7 +268,7 @@ namespace CDKCS
 
 		internal static unsafe int AdjustRatio(DCraw* c, int* ratio, int mar)
 		{
-			int* second = (int*)((IntPtr)ratio + 4);
+			int* second = ratio + 1;
 			int clamped = 0;
 			bool hasFactor = *(float*)((IntPtr)c + 228) != 0f;
 			if (hasFactor)
@@ -372,7 +370,7 @@ namespace CDKCS
 				wm += 32;
 			}
 			wm -= nbits;
-			return (uint)(wu << (int)(64 - wm - nbits) >> 64 - nbits);
+			return (uint)(wu << 64 - wm - nbits >> 64 - nbits);
 		}
 
 		internal static unsafe void ReadRgbPixels(DCraw* c)
@@ -449,7 +447,7 @@ namespace CDKCS
 			}
 			ushort* curve = (ushort*)((IntPtr)c + 576);
 			zq(c, curve, (int)len);
-			if ((int)len < 4096)
+			if (len < 4096u)
 			{
 				ushort* entry = curve + len;
 				uint remaining = 4096u - len;
@@ -489,16 +487,11 @@ namespace CDKCS
 				}
 				_X *= _X;
 			}
-			double result;
 			if (_Y < 0)
 			{
-				result = 1.0 / product;
+				return 1.0 / product;
 			}
-			else
-			{
-				result = product;
-			}
-			return result;
+			return product;
 		}
 
 		internal static unsafe bool CreateMemoryStream(cdStream* c, uint i)
@@ -548,7 +541,7 @@ namespace CDKCS
 					delete((void*)*(IntPtr*)data);
 					*(IntPtr*)data = IntPtr.Zero;
 				}
-				delete((void*)ptr);
+				delete(ptr);
 				*(IntPtr*)c = IntPtr.Zero;
 			}
 			((IntPtr*)c)[2] = IntPtr.Zero;
