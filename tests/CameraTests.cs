@@ -47,7 +47,7 @@ namespace CanonHDRCaptureTests
                 foreach (string box in new[] { "tvValueComboBox", "avValueComboBox", "isoValueComboBox" })
                 {
                     Box(program, box).SelectedIndex = 2;
-                    Gui.Call(adjuster, box.Replace("ComboBox", "ComboBox_SelectedValueChanged"), adjuster, System.EventArgs.Empty);
+                    Gui.Call(adjuster, box.Replace("ComboBox", "ComboBox_SelectionChangeCommitted"), adjuster, System.EventArgs.Empty);
                 }
                 CamInterface camera = CamInterface.GetInstance();
                 Assert.Equal("20 sec.", camera.GetTvValue().Description);

@@ -222,7 +222,7 @@ namespace CanonHDRCaptureGui {
             this.avValueComboBox.Name = "avValueComboBox";
             this.avValueComboBox.Size = new System.Drawing.Size(121, 21);
             this.avValueComboBox.TabIndex = 0;
-            this.avValueComboBox.SelectionChangeCommitted += new System.EventHandler(this.avValueComboBox_SelectedValueChanged);
+            this.avValueComboBox.SelectionChangeCommitted += new System.EventHandler(this.avValueComboBox_SelectionChangeCommitted);
             // 
             // tvValueComboBox
             // 
@@ -235,7 +235,7 @@ namespace CanonHDRCaptureGui {
             this.tvValueComboBox.Name = "tvValueComboBox";
             this.tvValueComboBox.Size = new System.Drawing.Size(121, 21);
             this.tvValueComboBox.TabIndex = 1;
-            this.tvValueComboBox.SelectionChangeCommitted += new System.EventHandler(this.tvValueComboBox_SelectedValueChanged);
+            this.tvValueComboBox.SelectionChangeCommitted += new System.EventHandler(this.tvValueComboBox_SelectionChangeCommitted);
             // 
             // isoValueComboBox
             // 
@@ -248,7 +248,7 @@ namespace CanonHDRCaptureGui {
             this.isoValueComboBox.Name = "isoValueComboBox";
             this.isoValueComboBox.Size = new System.Drawing.Size(121, 21);
             this.isoValueComboBox.TabIndex = 2;
-            this.isoValueComboBox.SelectionChangeCommitted += new System.EventHandler(this.isoValueComboBox_SelectedValueChanged);
+            this.isoValueComboBox.SelectionChangeCommitted += new System.EventHandler(this.isoValueComboBox_SelectionChangeCommitted);
             // 
             // avValueLabel
             // 
@@ -290,18 +290,18 @@ namespace CanonHDRCaptureGui {
         #endregion
 
         /// <summary>
-        /// Wired to SelectionChangeCommitted rather than SelectedValueChanged, so programmatic
-        /// selection changes do not raise the event.
+        /// Only a user's choice commits a selection, so selection changes made in code do not raise
+        /// the event.
         /// </summary>
-        private void avValueComboBox_SelectedValueChanged(object sender, EventArgs e) {
+        private void avValueComboBox_SelectionChangeCommitted(object sender, EventArgs e) {
             OnAvValueChanged(new EventArgs());
         }
 
-        private void tvValueComboBox_SelectedValueChanged(object sender, EventArgs e) {
+        private void tvValueComboBox_SelectionChangeCommitted(object sender, EventArgs e) {
             OnTvValueChanged(new EventArgs());
         }
 
-        private void isoValueComboBox_SelectedValueChanged(object sender, EventArgs e) {
+        private void isoValueComboBox_SelectionChangeCommitted(object sender, EventArgs e) {
             OnIsoValueChanged(new EventArgs());
         }
     }

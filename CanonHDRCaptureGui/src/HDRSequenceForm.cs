@@ -42,9 +42,9 @@ namespace CanonHDRCaptureGui
 				if(control != null)
 				{
 					control.CameraIsOpenChanged -= new EventHandler(control_CameraIsOpenChanged);
-					control.AvListChanged -= new EventHandler(control_ModeDialChanged);
-					control.TvListChanged -= new EventHandler(control_ModeDialChanged);
-					control.IsoListChanged -= new EventHandler(control_ModeDialChanged);
+					control.AvListChanged -= new EventHandler(control_ListChanged);
+					control.TvListChanged -= new EventHandler(control_ListChanged);
+					control.IsoListChanged -= new EventHandler(control_ListChanged);
 				}
 
 				control = value;
@@ -52,9 +52,9 @@ namespace CanonHDRCaptureGui
 				if (control != null)
 				{
 					control.CameraIsOpenChanged += new EventHandler (control_CameraIsOpenChanged);
-					control.AvListChanged += new EventHandler(control_ModeDialChanged);
-					control.TvListChanged += new EventHandler(control_ModeDialChanged);
-					control.IsoListChanged += new EventHandler(control_ModeDialChanged);
+					control.AvListChanged += new EventHandler(control_ListChanged);
+					control.TvListChanged += new EventHandler(control_ListChanged);
+					control.IsoListChanged += new EventHandler(control_ListChanged);
 					// The adjuster's lists are filled before any settings are pushed into it, so
 					// the combo boxes can show the stored values.
 					hdrSettingsAdjuster.InitLists (control.AvList, control.TvList, control.IsoList);
@@ -78,7 +78,7 @@ namespace CanonHDRCaptureGui
 		/// Fires on a change of the Av, Tv or ISO list and refills all three lists, not just the
 		/// one that changed.
 		/// </summary>
-		private void control_ModeDialChanged(object sender, EventArgs e)
+		private void control_ListChanged(object sender, EventArgs e)
 		{
 			hdrSettingsAdjuster.InitLists (control.AvList, control.TvList, control.IsoList);
 		}
