@@ -65,7 +65,7 @@ namespace CanonHDRCaptureTests
                 Gui.CameraStandInTurnModeDial(3); // Av
                 Gui.Pump(() => !Box(program, "tvValueComboBox").Enabled);
                 Assert.True(Box(program, "avValueComboBox").Enabled);
-                CameraControl control = (CameraControl)Gui.Field(program.Main, "camControl");
+                CameraControl control = program.CamControl;
                 Assert.Equal(ShootingMode.AV, control.ModeDial);
 
                 Gui.CameraStandInTurnModeDial(2); // Tv

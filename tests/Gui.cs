@@ -139,6 +139,11 @@ namespace CanonHDRCaptureTests
             get { return (HDRSequenceController)Gui.Field(Main, "sequenceController"); }
         }
 
+        public CameraControl CamControl
+        {
+            get { return (CameraControl)Gui.Field(Main, "camControl"); }
+        }
+
         public string Status
         {
             get { return Gui.Find<Label>(Main, "statusBar").Text; }

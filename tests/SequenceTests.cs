@@ -75,7 +75,7 @@ namespace CanonHDRCaptureTests
         {
             using (Program program = new Program())
             {
-                CameraControl control = (CameraControl)Gui.Field(program.Main, "camControl");
+                CameraControl control = program.CamControl;
                 SettingValue startAv = SettingValue.Invalid;
                 var files = Fire(program, "manualRadioButton", setting =>
                 {

@@ -18,7 +18,7 @@ namespace CanonHDRCaptureTests
             {
                 HDRIntervalSettings entry = program.AddAndSelect();
                 HDRSequenceForm window = program.SequenceWindow;
-                CameraControl control = (CameraControl)Gui.Field(program.Main, "camControl");
+                CameraControl control = program.CamControl;
                 Assert.Equal(control.CurrentTvSetting, entry.SequenceSetting.StartSetting.TvSetting);
                 Assert.Equal(control.TvList.Values[0], entry.SequenceSetting.MinTvSetting);
 
@@ -69,7 +69,7 @@ namespace CanonHDRCaptureTests
                 program.Click(program.Main, "addButton");
                 Gui.Find<ListBox>(program.Main, "timerListBox").SelectedIndex = 0;
                 program.Connect();
-                CameraControl control = (CameraControl)Gui.Field(program.Main, "camControl");
+                CameraControl control = program.CamControl;
                 HDRSequenceSetting sequence = program.SequenceWindow.Settings.SequenceSetting;
                 Assert.Equal(control.CurrentAvSetting, sequence.StartSetting.AvSetting);
                 Assert.Equal(control.CurrentTvSetting, sequence.StartSetting.TvSetting);

@@ -176,7 +176,7 @@ namespace CanonHDRCaptureTests
                 Assert.False(counts.ContainsKey("SECOND"));
 
                 Gui.CameraStandInTurnModeDial(3);
-                Gui.Pump(() => ((CameraControl)Gui.Field(program.Main, "camControl")).ModeDial == CanonHDRCaptureShared.ShootingMode.AV);
+                Gui.Pump(() => program.CamControl.ModeDial == CanonHDRCaptureShared.ShootingMode.AV);
                 string message = Gui.AnswerDialog(() => program.Click(program.Main, "startButton"), dialog => dialog.Close());
                 Assert.Contains("Camera is not in Manual mode.", message);
                 Gui.CameraStandInTurnModeDial(4);
